@@ -12,13 +12,22 @@ using Xunit;
 /// </summary>
 static class Game
 {
+    // The last run's folders go when a new run starts.
+    private static readonly string Root = Path.Combine(Path.GetTempPath(), "game-tests");
+
+    static Game()
+    {
+        if (Directory.Exists(Root))
+            Directory.Delete(Root, true);
+    }
+
     public static string Folder { get; private set; }
 
     public static string Server { get { return new Uri(Path.Combine(Folder, "server")).AbsoluteUri; } }
 
     public static void Reset()
     {
-        Folder = Directory.CreateTempSubdirectory().FullName;
+        Folder = Path.Combine(Root, Guid.NewGuid().ToString("N"));
         Copy(Path.Combine(AppContext.BaseDirectory, "StreamingAssets"), Path.Combine(Folder, "streaming"));
         Copy(Path.Combine(AppContext.BaseDirectory, "server"), Path.Combine(Folder, "server"));
         var settings = Path.Combine(Folder, "streaming", "settings.json");
