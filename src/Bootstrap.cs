@@ -9,8 +9,6 @@ using UnityEngine;
 /// </summary>
 public class Bootstrap : MonoBehaviour
 {
-    public ResourcesManager ResourcesManager { get; private set; }
-
     protected void Awake()
     {
         var serializer = new JSONSerializer();
@@ -27,8 +25,8 @@ public class Bootstrap : MonoBehaviour
         bridge.defaultSplash = new Texture2D(1, 1) { name = "DefaultSplash" };
         BaseGenericSingleton<Offers.OffersManager>.Instance.ConfigurationProvider = bridge;
 
-        ResourcesManager = new GameObject("ResourcesManager").AddComponent<ResourcesManager>();
-        ResourcesManager.AssetsBundlesManager.Initialize(serializer.Deserialize<AssetBundlesConfigData>(ReadStreamingAsset("assetbundles.json")));
+        var resourcesManager = new GameObject("ResourcesManager").AddComponent<ResourcesManager>();
+        resourcesManager.AssetsBundlesManager.Initialize(serializer.Deserialize<AssetBundlesConfigData>(ReadStreamingAsset("assetbundles.json")));
 
         BaseGenericSingleton<ScenesManager>.Instance.LoadLobby(false, false);
     }

@@ -41,7 +41,7 @@ public class ApplicationManagerTests
     public void SessionsStartAndEndOnlyOnARealChange()
     {
         int starts = 0, ends = 0;
-        var bootstrap = new GameObject("Main").AddComponent<Bootstrap>();
+        new GameObject("Main").AddComponent<Bootstrap>();
         ApplicationManager.Instance.SessionStart += () => starts++;
         ApplicationManager.Instance.SessionEnd += () => ends++;
         Game.Play(0.5f);

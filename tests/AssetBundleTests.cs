@@ -13,7 +13,8 @@ public class AssetBundleTests
     public AssetBundleTests()
     {
         Game.Reset();
-        resources = Game.Start().ResourcesManager;
+        Game.Start();
+        resources = UnityEngine.Object.FindObjectOfType<ResourcesManager>();
         manager = resources.AssetsBundlesManager;
     }
 
@@ -131,6 +132,23 @@ public class AssetBundleTests
         Game.PlayUntil(() => IsCached("dragon_splash"));
     }
 
+    [Theory]
+    [InlineData(false)]
+    [InlineData(true)]
+    public void PreloadWaitsForTheNetworkAndForCanPreload(bool offline)
+    {
+        if (offline)
+            Application.internetReachability = NetworkReachability.NotReachable;
+        else
+            manager.CanPreload = false;
+        Game.Play(5f);
+        Assert.False(IsCached("offers_coins"));
+
+        Application.internetReachability = NetworkReachability.ReachableViaLocalAreaNetwork;
+        manager.CanPreload = true;
+        Game.PlayUntil(() => IsCached("offers_coins"));
+    }
+
     [Fact]
     public void AFailedPreloadIsTriedAgainAfterAMinute()
     {
@@ -140,8 +158,8 @@ public class AssetBundleTests
         Game.Play(3f);
         File.Move(lobby + ".away", lobby);
         Game.Play(50f);
-        Assert.False(IsCached("lobby"));
-        Game.PlayUntil(() => IsCached("wheel"));
+        Assert.False(IsCached("wheel"));
+        Game.PlayUntil(() => IsCached("lobby"));
     }
 
     [Fact]

@@ -55,11 +55,10 @@ static class Game
         PersistenceManager.RefreshData();
     }
 
-    public static Bootstrap Start()
+    public static void Start()
     {
-        var bootstrap = new GameObject("Main").AddComponent<Bootstrap>();
+        new GameObject("Main").AddComponent<Bootstrap>();
         Host.PlayFrame(0.1f);
-        return bootstrap;
     }
 
     public static void PlayUntil(Func<bool> condition)
@@ -75,7 +74,10 @@ static class Game
     public static void Play(float seconds)
     {
         for (var time = 0f; time < seconds; time += 0.1f)
+        {
             Host.PlayFrame(0.1f);
+            Thread.Sleep(1);
+        }
     }
 
     public static bool Called(string call)
