@@ -38,7 +38,6 @@ namespace Offers
 
         private class UiData
         {
-            public string popup;
             public string asset_bundle;
         }
 
