@@ -3,8 +3,6 @@ using Newtonsoft.Json;
 public interface IDataSerializer
 {
     T Deserialize<T>(string data);
-
-    string Serialize(object data);
 }
 
 /// <summary>

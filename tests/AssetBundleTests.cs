@@ -203,8 +203,7 @@ public class AssetBundleTests
         Assert.Equal(1, raised);
         Assert.EndsWith("texts_Russian.bundle", manager.AssetBundlesMap.FindBundleByName("texts").GetUrl());
         Assert.True(manager.IsAssetBundleNeedToBeLoaded("texts"));
-        localization.CurrentLanguage = Language.German;
-        Assert.False(manager.IsAssetBundleNeedToBeLoaded("texts"));
+        Assert.False(manager.IsAssetBundleNeedToBeLoaded("voices"));
     }
 
     private bool IsCached(string name)

@@ -47,11 +47,6 @@ namespace UnityEngine
     public class AssetBundleRequest
     {
         public Object asset { get; internal set; }
-
-        public bool isDone
-        {
-            get { return true; }
-        }
     }
 
     public class Texture2D : Object
