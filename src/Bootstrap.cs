@@ -21,6 +21,7 @@ public class Bootstrap : MonoBehaviour
         Logger.LogFormat("Launch {0}, day {1}", "APPLICATION", applicationManager.LaunchNumber, applicationManager.Day);
 
         var bridge = SlibBridge.Instance;
+        bridge.defaultGameName = "DefaultGame";
         bridge.defaultTexture = new Texture2D(1, 1) { name = "DefaultIcon" };
         bridge.defaultSplash = new Texture2D(1, 1) { name = "DefaultSplash" };
         BaseGenericSingleton<Offers.OffersManager>.Instance.ConfigurationProvider = bridge;

@@ -16,6 +16,7 @@ public class AssetBundleTests
         Game.Start();
         resources = UnityEngine.Object.FindObjectOfType<ResourcesManager>();
         manager = resources.AssetsBundlesManager;
+        Game.PlayUntil(() => !manager.IsAssetBundleNeedToBeLoaded("lobby"));
     }
 
     [Fact]
@@ -60,30 +61,31 @@ public class AssetBundleTests
         var progress = 0;
         manager.AssetBundleLoaded += (sender, e) => loaded.Add(e);
         manager.AssetBundleLoadProgress += (sender, e) => progress++;
-        Assert.True(manager.IsAssetBundleNeedToBeLoaded("ui"));
-        manager.LoadAssetBundle("ui");
-        manager.LoadAssetBundle("ui");
+        Assert.True(manager.IsAssetBundleNeedToBeLoaded("dragon"));
+        manager.LoadAssetBundle("dragon");
+        manager.LoadAssetBundle("dragon");
         Game.PlayUntil(() => loaded.Count > 0);
         Game.Play(0.3f);
 
         Assert.Single(loaded);
         Assert.Null(loaded[0].Error);
         Assert.True(progress > 0);
-        Assert.False(manager.IsAssetBundleNeedToBeLoaded("ui"));
-        Assert.True(Caching.IsVersionCached(Game.Server + "/bundles/ui.bundle", 1));
+        Assert.False(manager.IsAssetBundleNeedToBeLoaded("dragon"));
+        Assert.True(Caching.IsVersionCached(Game.Server + "/bundles/dragon.bundle", 1));
     }
 
     [Fact]
     public void LocalBundlesAndInDebugAllBundlesComeFromStreamingAssets()
     {
         File.Delete(Path.Combine(Game.Folder, "server", "bundles", "common.bundle"));
-        File.Move(Path.Combine(Game.Folder, "server", "bundles", "ui.bundle"), Path.Combine(Application.streamingAssetsPath, "ui.bundle"));
+        File.Move(Path.Combine(Game.Folder, "server", "bundles", "dragon.bundle"), Path.Combine(Application.streamingAssetsPath, "dragon.bundle"));
         var errors = new List<string>();
         manager.AssetBundleLoaded += (sender, e) => errors.Add(e.Error);
+        manager.UnloadBundle("common");
         manager.LoadAssetBundle("common");
         Game.PlayUntil(() => errors.Count == 1);
         Configuration.Instance.debug = true;
-        manager.LoadAssetBundle("ui");
+        manager.LoadAssetBundle("dragon");
         Game.PlayUntil(() => errors.Count == 2);
         Assert.Equal(new string[] { null, null }, errors);
     }
@@ -91,25 +93,24 @@ public class AssetBundleTests
     [Fact]
     public void AFailedDownloadReportsItsError()
     {
-        File.Delete(Path.Combine(Game.Folder, "server", "bundles", "ui.bundle"));
+        File.Delete(Path.Combine(Game.Folder, "server", "bundles", "dragon.bundle"));
         LoadAssetBundleEventArgs loaded = null;
         manager.AssetBundleLoaded += (sender, e) => loaded = e;
-        manager.LoadAssetBundle("ui");
+        manager.LoadAssetBundle("dragon");
         Game.PlayUntil(() => loaded != null);
         Assert.NotEmpty(loaded.Error);
         Assert.True(Game.Called("SendEvent(Failed to load asset bundle, 120)"));
-        Assert.True(manager.IsAssetBundleNeedToBeLoaded("ui"));
+        Assert.True(manager.IsAssetBundleNeedToBeLoaded("dragon"));
     }
 
     [Fact]
     public void AssetsAreReadOutOfLoadedBundlesUntilTheyAreUnloaded()
     {
-        Load(new LoadAssetBundlesAction(new[] { "ui", "lobby_ui" }, resources));
         var background = manager.LoadAssetFromAssetBundle("UI/Lobby/LobbyBackground");
         Assert.Equal("lobbybackground", background.name);
         Assert.Null(manager.LoadAssetFromAssetBundle("UI/Lobby/Missing"));
         Assert.NotNull(manager.LoadAssetFromAssetBundleAsync("Button", "ui", typeof(UnityEngine.Object)).asset);
-        Assert.Null(manager.LoadAssetFromAssetBundleAsync("CoinIcon", "common", typeof(UnityEngine.Object)));
+        Assert.Null(manager.LoadAssetFromAssetBundleAsync("DragonScene", "dragon", typeof(UnityEngine.Object)));
 
         manager.UnloadBundle("lobby_ui");
         Assert.True(background == null);
@@ -152,27 +153,37 @@ public class AssetBundleTests
     [Fact]
     public void AFailedPreloadIsTriedAgainAfterAMinute()
     {
-        var lobby = Path.Combine(Game.Folder, "server", "bundles", "lobby.bundle");
-        File.Move(lobby, lobby + ".away");
+        var wheel = Path.Combine(Game.Folder, "server", "bundles", "wheel.bundle");
+        File.Move(wheel, wheel + ".away");
         Game.PlayUntil(() => IsCached("offers_extra"));
         Game.Play(3f);
-        File.Move(lobby + ".away", lobby);
+        File.Move(wheel + ".away", wheel);
         Game.Play(50f);
-        Assert.False(IsCached("wheel"));
-        Game.PlayUntil(() => IsCached("lobby"));
+        Assert.False(IsCached("pharaoh"));
+        Game.PlayUntil(() => IsCached("wheel"));
     }
 
     [Fact]
     public void TheActionLoadsEachNeededBundleThenRunsItsNextActions()
     {
-        var action = new LoadAssetBundlesAction(new[] { "ui", "lobby_ui" }, resources);
+        var action = new LoadAssetBundlesAction(new[] { "dragon", "dragon_splash" }, resources);
         Load(action);
         Assert.Equal(1f, action.Progress);
-        Assert.False(resources.IsAssetBundleNeedToBeLoaded("lobby_ui"));
+        Assert.False(resources.IsAssetBundleNeedToBeLoaded("dragon_splash"));
 
-        Load(new LoadAssetBundlesAction(GameContext.GameFlow.Lobbies[0].Scene, resources));
-        foreach (var name in new[] { "common", "texts", "lobby" })
-            Assert.False(resources.IsAssetBundleNeedToBeLoaded(name));
+        // The lobby reloads as on a resume: the game logic at once, LevelLoaded once its bundles are
+        // loaded, and at once when they already are.
+        var scenes = BaseGenericSingleton<ScenesManager>.Instance;
+        var lobbyLoaded = new List<bool>();
+        scenes.LevelLoaded += () => lobbyLoaded.Add(Array.TrueForAll(new[] { "common", "ui", "lobby_ui", "texts", "lobby" }, name => !resources.IsAssetBundleNeedToBeLoaded(name)));
+        manager.UnloadBundles();
+        GameContext.GameLogic = null;
+        scenes.LoadLobby(true, true);
+        Assert.NotNull(GameContext.GameLogic);
+        Assert.Empty(lobbyLoaded);
+        Game.PlayUntil(() => lobbyLoaded.Count == 1);
+        scenes.LoadLobby(true, true);
+        Assert.Equal(new[] { true, true }, lobbyLoaded);
     }
 
     [Fact]
@@ -200,6 +211,7 @@ public class AssetBundleTests
         localization.Localize += (sender, e) => raised++;
         localization.CurrentLanguage = Language.English;
         localization.CurrentLanguage = Language.Russian;
+        manager.UnloadBundle("texts");
         Assert.Equal(1, raised);
         Assert.EndsWith("texts_Russian.bundle", manager.AssetBundlesMap.FindBundleByName("texts").GetUrl());
         Assert.True(manager.IsAssetBundleNeedToBeLoaded("texts"));

@@ -63,7 +63,8 @@ static class Game
 
     public static void PlayUntil(Func<bool> condition)
     {
-        for (var frame = 0; frame < 500 && !condition(); frame++)
+        var giveUp = DateTime.UtcNow.AddSeconds(10);
+        while (DateTime.UtcNow < giveUp && !condition())
         {
             Host.PlayFrame(0.1f);
             Thread.Sleep(2);

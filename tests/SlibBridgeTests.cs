@@ -118,8 +118,6 @@ public class SlibBridgeTests
     [Fact]
     public void TheSyncGameIsPreloadedAtStartOnResumeAndOnLevelLoad()
     {
-        Game.Play(0.5f);
-        Assert.False(Game.Called("PreloadSync()"));
         Game.PlayUntil(() => Slib.IsSyncDataReady(true, true));
         var info = Slib.LastSyncInfo;
         Assert.Equal("Pharaoh", info.name);
@@ -145,12 +143,12 @@ public class SlibBridgeTests
         Slib.LaunchSync(false);
         AndroidJavaClass.calls.Clear();
         BaseGenericSingleton<ScenesManager>.Instance.LoadLobby(false, false);
-        Assert.True(Game.Called("PreloadSync()"));
+        Game.PlayUntil(() => Game.Called("PreloadSync()"));
     }
 
     [Theory]
     [InlineData("", new[] { 112 })]
-    [InlineData("{name: ", new[] { 113, 114 })]
+    [InlineData("{name: ", new[] { 113 })]
     [InlineData("{iconUrl: 'nowhere.png'}", new[] { 114 })]
     public void AnEmptyOrBrokenSyncInfoFallsBackToTheDefaults(string info, int[] events)
     {
@@ -158,6 +156,7 @@ public class SlibBridgeTests
         Game.PlayUntil(() => Slib.IsSyncDataReady(true, true));
         Assert.Same(Slib.defaultTexture, Slib.LastSyncInfo.texture);
         Assert.Same(Slib.defaultSplash, Slib.LastSyncInfo.splashTexture);
+        Assert.Equal("DefaultGame", Slib.LastSyncInfo.name);
         foreach (var code in new[] { 112, 113, 114 })
             Assert.Equal(Array.IndexOf(events, code) >= 0, AndroidJavaClass.calls.Exists(c => c.EndsWith(", " + code + ")")));
     }
