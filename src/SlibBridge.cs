@@ -32,6 +32,8 @@ public class SlibBridge : BaseGenericSingleton<SlibBridge>, IOffersConfiguration
 
 	private bool preloadStarted;
 
+	private Coroutine syncLoader;
+
 	private int nextLevelBetAd;
 
 	private float nextLevelProgressBetAd;
@@ -546,7 +548,11 @@ public class SlibBridge : BaseGenericSingleton<SlibBridge>, IOffersConfiguration
 			// resume.
 			needToPreloadAfterUnpause = true;
 			CallNativePreloadFunction();
-			StartCoroutine(LoadSyncInfo());
+			if (syncLoader != null)
+			{
+				StopCoroutine(syncLoader);
+			}
+			syncLoader = StartCoroutine(LoadSyncInfo());
 		}
 	}
 
@@ -589,7 +595,7 @@ public class SlibBridge : BaseGenericSingleton<SlibBridge>, IOffersConfiguration
 
 	/// <summary>
 	/// Polls once a second with no timeout. If the native side never reports ready, this keeps
-	/// running for the object's lifetime.
+	/// running until the next preload replaces it or the object is destroyed.
 	/// </summary>
 	private IEnumerator LoadSyncInfo()
 	{

@@ -136,9 +136,13 @@ public class SlibBridgeTests
         Host.SendMessageToAll("OnApplicationPause", true);
         Host.SendMessageToAll("OnApplicationPause", false);
         Assert.True(Game.Called("PreloadSync()"));
+        Host.SendMessageToAll("OnApplicationPause", true);
+        Host.SendMessageToAll("OnApplicationPause", false);
         AndroidJavaClass.answers["IsSyncReady"] = 1;
         Game.PlayUntil(() => Slib.IsSyncDataReady(true, true));
         Assert.NotSame(info, Slib.LastSyncInfo);
+        Game.Play(1.5f);
+        Assert.Single(AndroidJavaClass.calls, call => call.EndsWith("GetAdditionalSyncInfo()"));
 
         Slib.LaunchSync(false);
         AndroidJavaClass.calls.Clear();

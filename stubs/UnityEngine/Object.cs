@@ -111,6 +111,11 @@ namespace UnityEngine
                 Host.coroutines.Add(coroutine);
             return coroutine;
         }
+
+        public void StopCoroutine(Coroutine routine)
+        {
+            routine.done = true;
+        }
     }
 
     public sealed class Coroutine
