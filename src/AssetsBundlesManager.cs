@@ -458,9 +458,8 @@ public class AssetsBundlesManager : MonoBehaviour
         Loader www;
         if (preloadBundleInformation != null && preloadBundleInformation.assetBundleName.Equals(assetBundleData.Name))
         {
-            var preloadBundle = preloadBundleInformation;
-            www = preloadBundle.www;
-            preloadBundle.needToLoad = true;
+            www = preloadBundleInformation.www;
+            preloadBundleInformation.needToLoad = true;
         }
         else
             www = CreateLoader(assetBundleData.GetUrl(), assetBundleData.Version);

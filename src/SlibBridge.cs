@@ -3,7 +3,6 @@ using System.Collections;
 using Offers;
 using Symphony.Unity.Common.Networking;
 using UnityEngine;
-using Object = UnityEngine.Object;
 
 public class SlibBridge : BaseGenericSingleton<SlibBridge>, IOffersConfigurationProvider
 {
@@ -95,7 +94,7 @@ public class SlibBridge : BaseGenericSingleton<SlibBridge>, IOffersConfiguration
 
 	public static string GetAdditionalConfig()
 	{
-		return CallStaticString("GetAdditionalConfig", new object[0]);
+		return CallStaticString("GetAdditionalConfig");
 	}
 
 	public string GetLocale()
@@ -114,22 +113,17 @@ public class SlibBridge : BaseGenericSingleton<SlibBridge>, IOffersConfiguration
 	/// </summary>
 	public string GetScenariosConfig()
 	{
-		string result = "{entryPoints:{Applauch : {\"scenarios\":{\"app_launch_mnt\":[[\"monetization\"]]},\"offersCategories\":{\"monetization\":{\"override\":[[\"first_day_offer\"]],\"fdo_vs_50\":[[\"first_day_offer\"],[\"first_day_offer\"]],\"default\":[[\"first_day_offer\"]]},\"ad\":{\"default\":[[\"default_ad_offer\"]]},\"social\":{\"default\":[[]]}}},Unpause : {\"scenarios\":{\"unpause_ad_vs_mnt\":[[\"monetization\"],[\"ad\"]]},\"offersCategories\":{\"monetization\":{\"even_more_exp\":[[\"even_more_coins\"],[\"extra_coins_prince\"],[\"extra_coins_wizard\"],[\"extra_coins_zeus\"]],\"lto_vs_even_more\":[[\"buy_coins\",\"extra_coins_lakshmi\",\"buy_coins_christmas\",\"extra_coins_wizard\"],[\"buy_coins\",\"extra_coins_zeus\",\"buy_coins_christmas\",\"extra_coins_maya\",\"extra_coins_rome\"]],\"default\":[[\"first_day_offer\",\"extra_coins_asgard\"],[\"extra_coins_maya\",\"buy_coins\"]]},\"ad\":{\"default\":[[\"default_ad_offer\"]]},\"social\":{\"default\":[[]]}}},UltraWin : {\"scenarios\":{\"ultra_win_default\":[[\"monetization\"]]},\"offersCategories\":{\"monetization\":{\"even_more_vs_prince\":[[\"even_more_coins\"],[\"extra_coins_prince\"]],\"default\":[[\"extra_coins_asgard\"]]},\"ad\":{\"default\":[[]]},\"social\":{\"default\":[[]]}}},ReturnToLobby : {\"scenarios\":{\"return_to_lobby_ad_vs_m\":[[\"ad\"]]},\"offersCategories\":{\"monetization\":{\"fdo_vs_50\":[[\"first_day_offer\",\"even_more_coins\"],[\"extra_coins_prince\",\"even_more_coins\",\"buy_coins\"]],\"different_graphics_experiment\":[[\"extra_coins_wizard\"],[\"extra_coins_zeus\"],[\"extra_coins_prince\"],[\"extra_coins_lakshmi\"],[\"extra_coins_maya\"],[\"extra_coins_rome\"],[\"extra_coins_asgard\"]],\"default\":[[\"extra_coins_maya\"]]},\"ad\":{\"default\":[[\"default_ad_offer_jlkjl\"]]},\"social\":{\"default\":[[]]}}},OutOfCoinsSpin : {\"scenarios\":{\"out_of_coins_default_scenario\":[[\"monetization\"]]},\"offersCategories\":{\"monetization\":{\"fdo_vs_50\":[[\"extra_coins_prince\",\"buy_coins\"],[\"buy_coins\",\"extra_coins_prince\"],[\"extra_coins_prince\",\"buy_coins_christmas\"],[\"buy_coins_christmas\",\"extra_coins_prince\"]],\"default\":[[\"extra_coins_maya\"]]},\"ad\":{\"default\":[[]]},\"social\":{\"default\":[[]]}}},LevelUnlocked : {\"scenarios\":{\"level_unlocked_experiment_scenario\":[[\"monetization\"],[\"ad\"]]},\"offersCategories\":{\"monetization\":{\"fdo_vs_50\":[[\"extra_coins_wizard\"],[\"extra_coins_prince\"],[\"extra_coins_lakshmi\"]],\"default\":[[\"extra_coins_maya\"]]},\"ad\":{\"default\":[[\"default_ad_offer\"]]},\"social\":{\"default\":[[]]}}} ,MegaWin : {\"scenarios\":{\"mega_win_default_scenario\":[[\"monetization\"]]},\"offersCategories\":{\"monetization\":{\"even_more_vs_asgard\":[[\"even_more_coins\"],[\"extra_coins_asgard\"]],\"default\":[[\"extra_coins_maya\"]]},\"ad\":{\"default\":[[]]},\"social\":{\"default\":[[]]}}},BuyCoins : {\"scenarios\":{\"scenarios_test_no_1\":[[\"monetization\",\"ad\"]]},\"offersCategories\":{\"monetization\":{\"lto_vs_50\":[[\"first_day_offer\",\"extra_coins_zeus\",\"buy_coins_christmas\",\"extra_coins_maya\",\"extra_coins_rome\"]],\"default\":[[\"first_day_offer\",\"extra_coins_asgard\"]]},\"ad\":{\"default\":[[\"default_ad_offer\"]]},\"social\":{\"default\":[[]]}}},GiftCoins : {\"scenarios\":{\"scenarios_test_no_1\":[[\"ad\"]]},\"offersCategories\":{\"monetization\":{\"lto_vs_50\":[[\"buy_coins\",\"extra_coins_zeus\",\"buy_coins_christmas\",\"extra_coins_maya\",\"extra_coins_rome\"]],\"default\":[[\"first_day_offer\",\"extra_coins_asgard\"],[\"extra_coins_maya\",\"buy_coins\"]]},\"ad\":{\"default\":[[\"ad_rewardedvideo_multiplier\"]]},\"social\":{\"default\":[[]]}}},DoublerLost : {\"scenarios\":{\"scenarios_test_no_1\":[[\"ad\"]]},\"offersCategories\":{\"monetization\":{\"lto_vs_50\":[[\"buy_coins\",\"extra_coins_zeus\",\"buy_coins_christmas\",\"extra_coins_maya\",\"extra_coins_rome\"]],\"default\":[[\"first_day_offer\",\"extra_coins_asgard\"],[\"extra_coins_maya\",\"buy_coins\"]]},\"ad\":{\"default\":[[\"ad_rewardedvideo_return\"]]},\"social\":{\"default\":[[]]}}},QuitApplication : {\"scenarios\":{\"scenarios_test_no_1\":[[\"ad\"]]},\"offersCategories\":{\"monetization\":{\"lto_vs_50\":[[\"buy_coins\",\"extra_coins_zeus\",\"buy_coins_christmas\",\"extra_coins_maya\",\"extra_coins_rome\"]],\"default\":[[\"first_day_offer\",\"extra_coins_asgard\"],[\"extra_coins_maya\",\"buy_coins\"]]},\"ad\":{\"default\":[[\"ad_rewardedvideo_reward\"]]},\"social\":{\"default\":[[]]}}},AlmostOutOfCoins : {\"scenarios\":{\"scenarios_test_no_1\":[[\"monetization\"]]},\"offersCategories\":{\"monetization\":{\"default\":[[\"extra_coins_wizard\"]]},\"ad\":{\"default\":[[]]},\"social\":{\"default\":[[]]}}},SuccessfulPurchase : {\"scenarios\":{\"on_purchase_default\":[[\"monetization\"]]},\"offersCategories\":{\"monetization\":{\"default\":[[\"double_your_purchase\"]]},\"ad\":{\"default\":[[]]},\"social\":{\"default\":[[]]}}},}   }";
-		return result;
+		return "{entryPoints:{Applauch : {\"scenarios\":{\"app_launch_mnt\":[[\"monetization\"]]},\"offersCategories\":{\"monetization\":{\"override\":[[\"first_day_offer\"]],\"fdo_vs_50\":[[\"first_day_offer\"],[\"first_day_offer\"]],\"default\":[[\"first_day_offer\"]]},\"ad\":{\"default\":[[\"default_ad_offer\"]]},\"social\":{\"default\":[[]]}}},Unpause : {\"scenarios\":{\"unpause_ad_vs_mnt\":[[\"monetization\"],[\"ad\"]]},\"offersCategories\":{\"monetization\":{\"even_more_exp\":[[\"even_more_coins\"],[\"extra_coins_prince\"],[\"extra_coins_wizard\"],[\"extra_coins_zeus\"]],\"lto_vs_even_more\":[[\"buy_coins\",\"extra_coins_lakshmi\",\"buy_coins_christmas\",\"extra_coins_wizard\"],[\"buy_coins\",\"extra_coins_zeus\",\"buy_coins_christmas\",\"extra_coins_maya\",\"extra_coins_rome\"]],\"default\":[[\"first_day_offer\",\"extra_coins_asgard\"],[\"extra_coins_maya\",\"buy_coins\"]]},\"ad\":{\"default\":[[\"default_ad_offer\"]]},\"social\":{\"default\":[[]]}}},UltraWin : {\"scenarios\":{\"ultra_win_default\":[[\"monetization\"]]},\"offersCategories\":{\"monetization\":{\"even_more_vs_prince\":[[\"even_more_coins\"],[\"extra_coins_prince\"]],\"default\":[[\"extra_coins_asgard\"]]},\"ad\":{\"default\":[[]]},\"social\":{\"default\":[[]]}}},ReturnToLobby : {\"scenarios\":{\"return_to_lobby_ad_vs_m\":[[\"ad\"]]},\"offersCategories\":{\"monetization\":{\"fdo_vs_50\":[[\"first_day_offer\",\"even_more_coins\"],[\"extra_coins_prince\",\"even_more_coins\",\"buy_coins\"]],\"different_graphics_experiment\":[[\"extra_coins_wizard\"],[\"extra_coins_zeus\"],[\"extra_coins_prince\"],[\"extra_coins_lakshmi\"],[\"extra_coins_maya\"],[\"extra_coins_rome\"],[\"extra_coins_asgard\"]],\"default\":[[\"extra_coins_maya\"]]},\"ad\":{\"default\":[[\"default_ad_offer_jlkjl\"]]},\"social\":{\"default\":[[]]}}},OutOfCoinsSpin : {\"scenarios\":{\"out_of_coins_default_scenario\":[[\"monetization\"]]},\"offersCategories\":{\"monetization\":{\"fdo_vs_50\":[[\"extra_coins_prince\",\"buy_coins\"],[\"buy_coins\",\"extra_coins_prince\"],[\"extra_coins_prince\",\"buy_coins_christmas\"],[\"buy_coins_christmas\",\"extra_coins_prince\"]],\"default\":[[\"extra_coins_maya\"]]},\"ad\":{\"default\":[[]]},\"social\":{\"default\":[[]]}}},LevelUnlocked : {\"scenarios\":{\"level_unlocked_experiment_scenario\":[[\"monetization\"],[\"ad\"]]},\"offersCategories\":{\"monetization\":{\"fdo_vs_50\":[[\"extra_coins_wizard\"],[\"extra_coins_prince\"],[\"extra_coins_lakshmi\"]],\"default\":[[\"extra_coins_maya\"]]},\"ad\":{\"default\":[[\"default_ad_offer\"]]},\"social\":{\"default\":[[]]}}} ,MegaWin : {\"scenarios\":{\"mega_win_default_scenario\":[[\"monetization\"]]},\"offersCategories\":{\"monetization\":{\"even_more_vs_asgard\":[[\"even_more_coins\"],[\"extra_coins_asgard\"]],\"default\":[[\"extra_coins_maya\"]]},\"ad\":{\"default\":[[]]},\"social\":{\"default\":[[]]}}},BuyCoins : {\"scenarios\":{\"scenarios_test_no_1\":[[\"monetization\",\"ad\"]]},\"offersCategories\":{\"monetization\":{\"lto_vs_50\":[[\"first_day_offer\",\"extra_coins_zeus\",\"buy_coins_christmas\",\"extra_coins_maya\",\"extra_coins_rome\"]],\"default\":[[\"first_day_offer\",\"extra_coins_asgard\"]]},\"ad\":{\"default\":[[\"default_ad_offer\"]]},\"social\":{\"default\":[[]]}}},GiftCoins : {\"scenarios\":{\"scenarios_test_no_1\":[[\"ad\"]]},\"offersCategories\":{\"monetization\":{\"lto_vs_50\":[[\"buy_coins\",\"extra_coins_zeus\",\"buy_coins_christmas\",\"extra_coins_maya\",\"extra_coins_rome\"]],\"default\":[[\"first_day_offer\",\"extra_coins_asgard\"],[\"extra_coins_maya\",\"buy_coins\"]]},\"ad\":{\"default\":[[\"ad_rewardedvideo_multiplier\"]]},\"social\":{\"default\":[[]]}}},DoublerLost : {\"scenarios\":{\"scenarios_test_no_1\":[[\"ad\"]]},\"offersCategories\":{\"monetization\":{\"lto_vs_50\":[[\"buy_coins\",\"extra_coins_zeus\",\"buy_coins_christmas\",\"extra_coins_maya\",\"extra_coins_rome\"]],\"default\":[[\"first_day_offer\",\"extra_coins_asgard\"],[\"extra_coins_maya\",\"buy_coins\"]]},\"ad\":{\"default\":[[\"ad_rewardedvideo_return\"]]},\"social\":{\"default\":[[]]}}},QuitApplication : {\"scenarios\":{\"scenarios_test_no_1\":[[\"ad\"]]},\"offersCategories\":{\"monetization\":{\"lto_vs_50\":[[\"buy_coins\",\"extra_coins_zeus\",\"buy_coins_christmas\",\"extra_coins_maya\",\"extra_coins_rome\"]],\"default\":[[\"first_day_offer\",\"extra_coins_asgard\"],[\"extra_coins_maya\",\"buy_coins\"]]},\"ad\":{\"default\":[[\"ad_rewardedvideo_reward\"]]},\"social\":{\"default\":[[]]}}},AlmostOutOfCoins : {\"scenarios\":{\"scenarios_test_no_1\":[[\"monetization\"]]},\"offersCategories\":{\"monetization\":{\"default\":[[\"extra_coins_wizard\"]]},\"ad\":{\"default\":[[]]},\"social\":{\"default\":[[]]}}},SuccessfulPurchase : {\"scenarios\":{\"on_purchase_default\":[[\"monetization\"]]},\"offersCategories\":{\"monetization\":{\"default\":[[\"double_your_purchase\"]]},\"ad\":{\"default\":[[]]},\"social\":{\"default\":[[]]}}},}   }";
 	}
 
 	public string GetOfferData(string offer_id)
 	{
-		string result = string.Empty;
-		result = CallStaticString("GetOD_OITM", new object[1] { offer_id });
-		return result;
+		return CallStaticString("GetOD_OITM", offer_id);
 	}
 
 	public string GetOD_LC(string location)
 	{
-		string result = string.Empty;
-		result = CallStaticString("GetOD_LC", new object[1] { location });
-		return result;
+		return CallStaticString("GetOD_LC", location);
 	}
 
 	public string GetPriceLocalizations()
@@ -156,8 +150,7 @@ public class SlibBridge : BaseGenericSingleton<SlibBridge>, IOffersConfiguration
 	/// </summary>
 	public string GetOffersConfig()
 	{
-		string result = "{\"items\" : { \"default_ad_offer\" : {\"category\" : \"special\"  , \"conditions\": [{\"query\":\"select 1 as result\",\"op\": \"=\",\"value\": 1},{\"query\":\"select launch_day as result from Sessions order by id desc limit 1\",\"op\":\"=\",\"value\":1}] , \"ui_data\":" + DebugOffersProvider.GetAdOffer() + ",\"locale\" : \"*\" , \"country\"  : \"*\"  } ,\"ad_rewardedvideo_return\" : {\"category\" : \"special\", \"ad_data\":{\"adProviders\": [\"AppLovin\",\"Chartboost\"],\"adType\": \"RewardedVideo\"}, \"ui_data\":" + DebugOffersProvider.GetAdVideoReturn() + ",\"conditions\": [{\"query\":\"select 1 as result\",\"op\": \"=\",\"value\": 1}] ,\"locale\" : \"*\" , \"country\"  : \"*\"  } ,\"ad_rewardedvideo_multiplier\" : {\"category\" : \"special\", \"ad_data\":{\"adProviders\": [\"AppLovin\"],\"adType\": \"RewardedVideo\"}, \"ui_data\":" + DebugOffersProvider.GetAdVideoWithMultiplier() + ",\"conditions\": [{\"query\":\"select 1 as result\",\"op\": \"=\",\"value\": 1}] ,\"locale\" : \"*\" , \"country\"  : \"*\"  } ,\"ad_rewardedvideo_reward\" : {\"category\" : \"special\", \"ad_data\":{\"adProviders\": [\"AppLovin\"],\"adType\": \"RewardedVideo\"}, \"ui_data\":" + DebugOffersProvider.GetAdVideoWithReward() + ",\"conditions\": [{\"query\":\"select 1 as result\",\"op\": \"=\",\"value\": 1}] ,\"locale\" : \"*\" , \"country\"  : \"*\"  } ,\"ad_interstitial\" : {\"category\" : \"special\", \"ad_data\":{\"adProviders\": [\"AppLovin\"],\"adType\": \"Interstitial\"}, \"ui_data\":" + DebugOffersProvider.GetAdInterstitial() + ",\"conditions\": [{\"query\":\"select 1 as result\",\"op\": \"=\",\"value\": 1}] ,\"locale\" : \"*\" , \"country\"  : \"*\"  } ,\"buy_coins\" : {\"category\" : \"regular\",  \"products\" : [ { \"id\" : \"tier_3\"  ,  \"virt_bonus\"  : \"10\" } , { \"id\" :\"tier_6\"  ,  \"virt_bonus\"  : \"20\" } , { \"id\" :\"tier_9\"  ,  \"virt_bonus\"  : \"30\" } ,{ \"id\" :\"tier_12\"  ,  \"virt_bonus\"  : \"40\" } ,{ \"id\" :\"tier_16\"  ,  \"virt_bonus\"  : \"50\" } ,{ \"id\" :\"tier_20\"  ,  \"virt_bonus\"  : \"100\" } ] ,\"conditions\": [{\"query\":\"select 1 as result\",\"op\": \"=\",\"value\": 1}] , \"ui_data\":" + DebugOffersProvider.GetBuyCoinsOffer() + ",\"locale\" : \"*\"} , \"first_day_offer\" : {\"category\" : \"special\"  , \"time\" : \"10\" , \"ui_data\":" + DebugOffersProvider.GetFirstDayOffer() + ",  \"curr_step_virtual_override\"  : \"4\",\"conditions\": [{\"query\":\"select 1 as result\",\"op\": \"=\",\"value\": 1}] ,  \"locale\" : \"*\" , \"country\"  : \"*\"  } , \"extra_coins_prince\" : {\"category\" : \"special\"  , \"ui_data\":" + DebugOffersProvider.GetExtraOfferPrince() + ", \"curr_step_virtual_override\"  : \"2\"  , \"conditions\": [{\"query\":\"select count (*) as result from Purchases\",\"op\": \"=\",\"value\": 0},{\"query\":\"select launch_day as result from Sessions order by id desc limit 1\",\"op\":\"=\",\"value\":1}] , \"locale\" : \"*\" , \"tier_20\"  : \"*\"  } ,\"extra_coins_lakshmi\" : {\"category\" : \"special\" , \"ui_data\":" + DebugOffersProvider.GetExtraOfferLakshmi() + ", \"curr_step_virtual_override\"  : \"2\"  , \"conditions\": [{\"query\":\"select count (*) as result from Purchases\",\"op\": \"=\",\"value\": 0},{\"query\":\"select launch_day as result from Sessions order by id desc limit 1\",\"op\":\"=\",\"value\":1}] , \"locale\" : \"*\" , \"country\"  : \"*\"  } ,\"extra_coins_wizard\" : {\"category\" : \"special\"  , \"time\" : \"500\", \"ui_data\":" + DebugOffersProvider.GetExtraOfferWizard() + ", \"curr_step_virtual_override\"  : \"2\"  ,\"conditions\": [{\"query\":\"select 1 as result\",\"op\": \"=\",\"value\":1}] , \"locale\" : \"*\" , \"country\"  : \"*\"  } ,\"extra_coins_zeus\" : {\"category\" : \"special\" , \"ui_data\":" + DebugOffersProvider.GetExtraOfferZeus() + ", \"curr_step_virtual_override\"  : \"2\"  , \"conditions\": [{\"query\":\"select count (*) as result from Purchases\",\"op\": \"=\",\"value\": 0},{\"query\":\"select launch_day as result from Sessions order by id desc limit 1\",\"op\":\"=\",\"value\":1}] , \"locale\" : \"*\" , \"country\"  : \"*\"  } ,\"extra_coins_maya\" : {\"category\" : \"special\", \"ui_data\":" + DebugOffersProvider.GetExtraOfferMaya() + ", \"curr_step_virtual_override\"  : \"2\"  , \"conditions\": [{\"query\":\"select count (*) as result from Purchases\",\"op\": \"=\",\"value\": 0},{\"query\":\"select launch_day as result from Sessions order by id desc limit 1\",\"op\":\"=\",\"value\":1}] , \"locale\" : \"*\" , \"country\"  : \"*\"  } ,\"extra_coins_rome\" : {\"category\" : \"special\" , \"ui_data\":" + DebugOffersProvider.GetExtraOfferRome() + ", \"curr_step_virtual_override\"  : \"2\"  , \"conditions\": [{\"query\":\"select count (*) as result from Purchases\",\"op\": \"=\",\"value\": 0},{\"query\":\"select launch_day as result from Sessions order by id desc limit 1\",\"op\":\"=\",\"value\":1}] , \"locale\" : \"*\" , \"country\"  : \"*\"  } ,\"extra_coins_asgard\" : {\"category\" : \"special\" , \"ui_data\":" + DebugOffersProvider.GetExtraOfferAsgard() + ", \"curr_step_virtual_override\"  : \"2\"  , \"conditions\": [{\"query\":\"select count (*) as result from Purchases\",\"op\": \"=\",\"value\": 0},{\"query\":\"select launch_day as result from Sessions order by id desc limit 1\",\"op\":\"=\",\"value\":1}] , \"locale\" : \"*\" , \"country\"  : \"*\"  } ,\"double_your_purchase\" : {\"category\" : \"special\" , \"time\" : \"500\" , \"ui_data\":" + DebugOffersProvider.GetDoubleYourPurchaseOffer() + ", \"prev_step_override\" : \"0.5\" , \"prev_step_virtual_override\" :\"2\" , \"conditions\": [{\"query\":\"select count (*) as result from Purchases\",\"op\": \"=\",\"value\": 0},{\"query\":\"select launch_day as result from Sessions order by id desc limit 1\",\"op\":\"=\",\"value\":1}] , \"locale\" : \"*\" , \"country\"  : \"*\"  }, \"even_more_coins\" : {\"category\" : \"special\" , \"time\" : \"500\" , \"ui_data\":" + DebugOffersProvider.GetEvenMoreCoins() + ", \"curr_step_virtual_override\"  : \"2\"  , \"conditions\": [{\"query\":\"select count (*) as result from Purchases\",\"op\": \"=\",\"value\": 0},{\"query\":\"select launch_day as result from Sessions order by id desc limit 1\",\"op\":\"=\",\"value\":1}] , \"locale\" : \"*\" , \"country\"  : \"*\"  } ,\"buy_coins_christmas\" : {\"category\" : \"special\", \"curr_step_virtual_override\"  : \"1.5\" , \"ui_data\":" + DebugOffersProvider.GetBuyCoinsOffer() + " , \"products\" : [ { \"id\" : \"tier_3\"  ,  \"virt_bonus\"  : \"10\" } , { \"id\" :\"tier_6\"  ,  \"virt_bonus\"  : \"20\" } , { \"id\" :\"tier_9\"  ,  \"virt_bonus\"  : \"30\" } ,{ \"id\" :\"tier_12\"  ,  \"virt_bonus\"  : \"40\" } ,{ \"id\" :\"tier_16\"  ,  \"virt_bonus\"  : \"50\" } ,{ \"id\" :\"tier_20\"  ,  \"virt_bonus\"  : \"100\" }  ] , \"conditions\": [{\"query\":\"select count (*) as result from Purchases\",\"op\": \"=\",\"value\": 0},{\"query\":\"select launch_day as result from Sessions order by id desc limit 1\",\"op\":\"=\",\"value\":1}] , \"locale\" : \"*\"}  }}";
-		return result;
+		return "{\"items\" : { \"default_ad_offer\" : {\"category\" : \"special\"  , \"conditions\": [{\"query\":\"select 1 as result\",\"op\": \"=\",\"value\": 1},{\"query\":\"select launch_day as result from Sessions order by id desc limit 1\",\"op\":\"=\",\"value\":1}] , \"ui_data\":" + DebugOffersProvider.GetAdOffer() + ",\"locale\" : \"*\" , \"country\"  : \"*\"  } ,\"ad_rewardedvideo_return\" : {\"category\" : \"special\", \"ad_data\":{\"adProviders\": [\"AppLovin\",\"Chartboost\"],\"adType\": \"RewardedVideo\"}, \"ui_data\":" + DebugOffersProvider.GetAdVideoReturn() + ",\"conditions\": [{\"query\":\"select 1 as result\",\"op\": \"=\",\"value\": 1}] ,\"locale\" : \"*\" , \"country\"  : \"*\"  } ,\"ad_rewardedvideo_multiplier\" : {\"category\" : \"special\", \"ad_data\":{\"adProviders\": [\"AppLovin\"],\"adType\": \"RewardedVideo\"}, \"ui_data\":" + DebugOffersProvider.GetAdVideoWithMultiplier() + ",\"conditions\": [{\"query\":\"select 1 as result\",\"op\": \"=\",\"value\": 1}] ,\"locale\" : \"*\" , \"country\"  : \"*\"  } ,\"ad_rewardedvideo_reward\" : {\"category\" : \"special\", \"ad_data\":{\"adProviders\": [\"AppLovin\"],\"adType\": \"RewardedVideo\"}, \"ui_data\":" + DebugOffersProvider.GetAdVideoWithReward() + ",\"conditions\": [{\"query\":\"select 1 as result\",\"op\": \"=\",\"value\": 1}] ,\"locale\" : \"*\" , \"country\"  : \"*\"  } ,\"ad_interstitial\" : {\"category\" : \"special\", \"ad_data\":{\"adProviders\": [\"AppLovin\"],\"adType\": \"Interstitial\"}, \"ui_data\":" + DebugOffersProvider.GetAdInterstitial() + ",\"conditions\": [{\"query\":\"select 1 as result\",\"op\": \"=\",\"value\": 1}] ,\"locale\" : \"*\" , \"country\"  : \"*\"  } ,\"buy_coins\" : {\"category\" : \"regular\",  \"products\" : [ { \"id\" : \"tier_3\"  ,  \"virt_bonus\"  : \"10\" } , { \"id\" :\"tier_6\"  ,  \"virt_bonus\"  : \"20\" } , { \"id\" :\"tier_9\"  ,  \"virt_bonus\"  : \"30\" } ,{ \"id\" :\"tier_12\"  ,  \"virt_bonus\"  : \"40\" } ,{ \"id\" :\"tier_16\"  ,  \"virt_bonus\"  : \"50\" } ,{ \"id\" :\"tier_20\"  ,  \"virt_bonus\"  : \"100\" } ] ,\"conditions\": [{\"query\":\"select 1 as result\",\"op\": \"=\",\"value\": 1}] , \"ui_data\":" + DebugOffersProvider.GetBuyCoinsOffer() + ",\"locale\" : \"*\"} , \"first_day_offer\" : {\"category\" : \"special\"  , \"time\" : \"10\" , \"ui_data\":" + DebugOffersProvider.GetFirstDayOffer() + ",  \"curr_step_virtual_override\"  : \"4\",\"conditions\": [{\"query\":\"select 1 as result\",\"op\": \"=\",\"value\": 1}] ,  \"locale\" : \"*\" , \"country\"  : \"*\"  } , \"extra_coins_prince\" : {\"category\" : \"special\"  , \"ui_data\":" + DebugOffersProvider.GetExtraOfferPrince() + ", \"curr_step_virtual_override\"  : \"2\"  , \"conditions\": [{\"query\":\"select count (*) as result from Purchases\",\"op\": \"=\",\"value\": 0},{\"query\":\"select launch_day as result from Sessions order by id desc limit 1\",\"op\":\"=\",\"value\":1}] , \"locale\" : \"*\" , \"tier_20\"  : \"*\"  } ,\"extra_coins_lakshmi\" : {\"category\" : \"special\" , \"ui_data\":" + DebugOffersProvider.GetExtraOfferLakshmi() + ", \"curr_step_virtual_override\"  : \"2\"  , \"conditions\": [{\"query\":\"select count (*) as result from Purchases\",\"op\": \"=\",\"value\": 0},{\"query\":\"select launch_day as result from Sessions order by id desc limit 1\",\"op\":\"=\",\"value\":1}] , \"locale\" : \"*\" , \"country\"  : \"*\"  } ,\"extra_coins_wizard\" : {\"category\" : \"special\"  , \"time\" : \"500\", \"ui_data\":" + DebugOffersProvider.GetExtraOfferWizard() + ", \"curr_step_virtual_override\"  : \"2\"  ,\"conditions\": [{\"query\":\"select 1 as result\",\"op\": \"=\",\"value\":1}] , \"locale\" : \"*\" , \"country\"  : \"*\"  } ,\"extra_coins_zeus\" : {\"category\" : \"special\" , \"ui_data\":" + DebugOffersProvider.GetExtraOfferZeus() + ", \"curr_step_virtual_override\"  : \"2\"  , \"conditions\": [{\"query\":\"select count (*) as result from Purchases\",\"op\": \"=\",\"value\": 0},{\"query\":\"select launch_day as result from Sessions order by id desc limit 1\",\"op\":\"=\",\"value\":1}] , \"locale\" : \"*\" , \"country\"  : \"*\"  } ,\"extra_coins_maya\" : {\"category\" : \"special\", \"ui_data\":" + DebugOffersProvider.GetExtraOfferMaya() + ", \"curr_step_virtual_override\"  : \"2\"  , \"conditions\": [{\"query\":\"select count (*) as result from Purchases\",\"op\": \"=\",\"value\": 0},{\"query\":\"select launch_day as result from Sessions order by id desc limit 1\",\"op\":\"=\",\"value\":1}] , \"locale\" : \"*\" , \"country\"  : \"*\"  } ,\"extra_coins_rome\" : {\"category\" : \"special\" , \"ui_data\":" + DebugOffersProvider.GetExtraOfferRome() + ", \"curr_step_virtual_override\"  : \"2\"  , \"conditions\": [{\"query\":\"select count (*) as result from Purchases\",\"op\": \"=\",\"value\": 0},{\"query\":\"select launch_day as result from Sessions order by id desc limit 1\",\"op\":\"=\",\"value\":1}] , \"locale\" : \"*\" , \"country\"  : \"*\"  } ,\"extra_coins_asgard\" : {\"category\" : \"special\" , \"ui_data\":" + DebugOffersProvider.GetExtraOfferAsgard() + ", \"curr_step_virtual_override\"  : \"2\"  , \"conditions\": [{\"query\":\"select count (*) as result from Purchases\",\"op\": \"=\",\"value\": 0},{\"query\":\"select launch_day as result from Sessions order by id desc limit 1\",\"op\":\"=\",\"value\":1}] , \"locale\" : \"*\" , \"country\"  : \"*\"  } ,\"double_your_purchase\" : {\"category\" : \"special\" , \"time\" : \"500\" , \"ui_data\":" + DebugOffersProvider.GetDoubleYourPurchaseOffer() + ", \"prev_step_override\" : \"0.5\" , \"prev_step_virtual_override\" :\"2\" , \"conditions\": [{\"query\":\"select count (*) as result from Purchases\",\"op\": \"=\",\"value\": 0},{\"query\":\"select launch_day as result from Sessions order by id desc limit 1\",\"op\":\"=\",\"value\":1}] , \"locale\" : \"*\" , \"country\"  : \"*\"  }, \"even_more_coins\" : {\"category\" : \"special\" , \"time\" : \"500\" , \"ui_data\":" + DebugOffersProvider.GetEvenMoreCoins() + ", \"curr_step_virtual_override\"  : \"2\"  , \"conditions\": [{\"query\":\"select count (*) as result from Purchases\",\"op\": \"=\",\"value\": 0},{\"query\":\"select launch_day as result from Sessions order by id desc limit 1\",\"op\":\"=\",\"value\":1}] , \"locale\" : \"*\" , \"country\"  : \"*\"  } ,\"buy_coins_christmas\" : {\"category\" : \"special\", \"curr_step_virtual_override\"  : \"1.5\" , \"ui_data\":" + DebugOffersProvider.GetBuyCoinsOffer() + " , \"products\" : [ { \"id\" : \"tier_3\"  ,  \"virt_bonus\"  : \"10\" } , { \"id\" :\"tier_6\"  ,  \"virt_bonus\"  : \"20\" } , { \"id\" :\"tier_9\"  ,  \"virt_bonus\"  : \"30\" } ,{ \"id\" :\"tier_12\"  ,  \"virt_bonus\"  : \"40\" } ,{ \"id\" :\"tier_16\"  ,  \"virt_bonus\"  : \"50\" } ,{ \"id\" :\"tier_20\"  ,  \"virt_bonus\"  : \"100\" }  ] , \"conditions\": [{\"query\":\"select count (*) as result from Purchases\",\"op\": \"=\",\"value\": 0},{\"query\":\"select launch_day as result from Sessions order by id desc limit 1\",\"op\":\"=\",\"value\":1}] , \"locale\" : \"*\"}  }}";
 	}
 
 	public string GetTiersConfig()
@@ -171,9 +164,7 @@ public class SlibBridge : BaseGenericSingleton<SlibBridge>, IOffersConfiguration
 
 	public string GetOffersPool()
 	{
-		string result = string.Empty;
-		result = CallStaticString("GetOD_OPLC");
-		return result;
+		return CallStaticString("GetOD_OPLC");
 	}
 
 	public bool IsSlotMode()
@@ -183,7 +174,7 @@ public class SlibBridge : BaseGenericSingleton<SlibBridge>, IOffersConfiguration
 
 	public string GetGhcnf()
 	{
-		return CallStaticString("GetGHCNF", new object[0]);
+		return CallStaticString("GetGHCNF");
 	}
 
 	public void PushGhcnf(string data)
@@ -193,8 +184,7 @@ public class SlibBridge : BaseGenericSingleton<SlibBridge>, IOffersConfiguration
 
 	public static bool IsHybridConfigurationReady()
 	{
-		bool result = CallStaticBool("IsHCNF_Ready", new object[0]);
-		return result;
+		return CallStaticBool("IsHCNF_Ready");
 	}
 
 	/// <summary>
@@ -209,8 +199,7 @@ public class SlibBridge : BaseGenericSingleton<SlibBridge>, IOffersConfiguration
 
 	public string GetAssetLocalUrl(string assetName)
 	{
-		string result = CallStaticString("GetAsset_URL", assetName);
-		return result;
+		return CallStaticString("GetAsset_URL", assetName);
 	}
 
 	public void CacheAsset(string assetName, string assetUrl)
@@ -315,13 +304,12 @@ public class SlibBridge : BaseGenericSingleton<SlibBridge>, IOffersConfiguration
 
 	public static void LevelTwoAcheved()
 	{
-		CallStatic("LevelTwoAcheved", true, new object[0]);
+		CallStatic("LevelTwoAcheved", true);
 	}
 
 	public static string GetPackageName()
 	{
-		string result = CallStaticString("GetPackageName");
-		return result;
+		return CallStaticString("GetPackageName");
 	}
 
 	public static void SendAfEvent(string eventName, string sumPaid = "")
@@ -351,7 +339,7 @@ public class SlibBridge : BaseGenericSingleton<SlibBridge>, IOffersConfiguration
 
 	public static void LaunchRater()
 	{
-		CallStatic("LaunchRater", true, new object[0]);
+		CallStatic("LaunchRater", true);
 	}
 
 	/// <summary>
@@ -361,7 +349,7 @@ public class SlibBridge : BaseGenericSingleton<SlibBridge>, IOffersConfiguration
 	public void LaunchSync(bool startPreload)
 	{
 		Logger.Log("LaunchSync", "ADVERTIZER");
-		CallStatic("LaunchSync", true, new object[0]);
+		CallStatic("LaunchSync", true);
 		preloadStarted = false;
 		ClearCurrentSync();
 		needToPreloadAfterUnpause = startPreload;
@@ -404,9 +392,9 @@ public class SlibBridge : BaseGenericSingleton<SlibBridge>, IOffersConfiguration
 		return false;
 	}
 
-	public Offers.OffersConfiguration GetOffersConfiguration()
+	public OffersConfiguration GetOffersConfiguration()
 	{
-		Offers.OffersConfiguration result = new Offers.OffersConfiguration
+		return new OffersConfiguration
 		{
 			ScenariosConfig = GetScenariosConfig(),
 			OffersConfig = GetOffersConfig(),
@@ -414,7 +402,6 @@ public class SlibBridge : BaseGenericSingleton<SlibBridge>, IOffersConfiguration
 			TiersConfig = GetTiersConfig(),
 			LocaleConfig = GetPriceLocalizations()
 		};
-		return result;
 	}
 
 	/// <summary>
@@ -472,8 +459,7 @@ public class SlibBridge : BaseGenericSingleton<SlibBridge>, IOffersConfiguration
 
 	private static bool IsGoogleTagManagerReady()
 	{
-		bool result = CallStaticBool("IsGTMReady", new object[0]);
-		return result;
+		return CallStaticBool("IsGTMReady");
 	}
 
 	/// <summary>
@@ -558,7 +544,7 @@ public class SlibBridge : BaseGenericSingleton<SlibBridge>, IOffersConfiguration
 
 	private void CallNativePreloadFunction()
 	{
-		CallStatic("PreloadSync", true, new object[0]);
+		CallStatic("PreloadSync", true);
 	}
 
 	private void ScenesManager_LevelLoaded()
@@ -589,8 +575,7 @@ public class SlibBridge : BaseGenericSingleton<SlibBridge>, IOffersConfiguration
 
 	private static string GetAdditionalSyncInfo()
 	{
-		string result = CallStaticString("GetAdditionalSyncInfo", new object[0]);
-		return result;
+		return CallStaticString("GetAdditionalSyncInfo");
 	}
 
 	/// <summary>
