@@ -244,24 +244,24 @@ public class SlibBridge : BaseGenericSingleton<SlibBridge>, IOffersConfiguration
 
 	public bool IsSyncSlotAvailable()
 	{
-		bool flag = CallStaticBool("IsSyncSlotAvailable");
-		Logger.LogFormat("IsSyncSlotAvailable result: {0}", "HYBRID", flag);
-		return flag;
+		bool available = CallStaticBool("IsSyncSlotAvailable");
+		Logger.LogFormat("IsSyncSlotAvailable result: {0}", "HYBRID", available);
+		return available;
 	}
 
 	public string GetHybridConfiguration()
 	{
 		string text = CallStaticString("GetHCNF");
-		int num = 100;
+		int chunkLength = 100;
 		// Only whole 100-character chunks are logged, so a tail shorter than 100 is left out. For
 		// a 250-character string, chunks 0–99 and 100–199 are logged and 200–249 is not. A string
 		// under 100 characters logs nothing.
-		for (int i = 0; i < text.Length / num; i++)
+		for (int i = 0; i < text.Length / chunkLength; i++)
 		{
-			int num2 = num * i;
-			if (text.Length > num2)
+			int chunkStart = chunkLength * i;
+			if (text.Length > chunkStart)
 			{
-				Logger.LogFormat("HybridConfiguration: {0}", "HYBRID", text.Substring(num2, num));
+				Logger.LogFormat("HybridConfiguration: {0}", "HYBRID", text.Substring(chunkStart, chunkLength));
 			}
 		}
 		return text;
@@ -470,10 +470,10 @@ public class SlibBridge : BaseGenericSingleton<SlibBridge>, IOffersConfiguration
 	{
 		if (!string.IsNullOrEmpty(info))
 		{
-			JSONSerializer jSONSerializer = new JSONSerializer();
+			JSONSerializer serializer = new JSONSerializer();
 			try
 			{
-				CurrentSyncInfo = jSONSerializer.Deserialize<SyncGameInfo>(info);
+				CurrentSyncInfo = serializer.Deserialize<SyncGameInfo>(info);
 			}
 			catch (Exception)
 			{
